@@ -105,5 +105,11 @@ namespace BX171
             //初始化可用串口
             RefreshSerialPorts();
         }
+
+        public void RefreshSerialPorts()
+        {
+            AvliableComPorts = new List<string>(SerialPort.GetPortNames());
+            OnPropertyChanged(nameof(AvliableComPorts));
+        }
     }
 }

@@ -13,7 +13,6 @@ using System.Threading.Tasks;
 using MahApps.Metro.Controls;
 using Tako.CRC;
 using Hanwei.Common.Extensions;
-using Microsoft.Runtime.CompilerServices;
 
 namespace BX171
 {
@@ -30,6 +29,12 @@ namespace BX171
         {
             _dispatcher = dispatcher;
             this._dialogCoordinator = instance;
+        }
+
+        public void RefreshComPorts()
+        {
+            AvliableComports = new List<string>(SerialPort.GetPortNames());
+            OnPropertyChanged(nameof(AvliableComports));
         }
 
         public void AddTestData(TestData testData)
