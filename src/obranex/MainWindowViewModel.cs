@@ -92,7 +92,7 @@ namespace BX171
 
         public async void Setting(string comPort,int captureFrequency)
         {
-            await Task.Factory.StartNew(() =>
+            var setting = Task.Factory.StartNew(() =>
             {
 
                 using (var sp = new SerialPort(comPort, 4800))
@@ -125,7 +125,14 @@ namespace BX171
 
                 Thread.Sleep(1000);
             });
-           
+            try
+            {
+                await setting;
+            }
+            catch (Exception ex)
+            {
+                await _dialogCoordinator.ShowMessageAsync(this, "Ошибка подключения", ex.Message);
+            }
         }
 
         public bool IsUploading { get; set; }
@@ -141,7 +148,7 @@ namespace BX171
 
             IsUploading = true;
 
-            await Task.Factory.StartNew(async () =>
+            var upload = Task.Factory.StartNew(async () =>
             {
                 if (Connect() == false)
                 {
@@ -170,7 +177,10 @@ namespace BX171
                             if (residue.Length != 0)
                             {
                                 residue.ToArray().CopyTo(buffer,0);
-                               sp.Read(buffer, residue.Length, 13 - residue.Length);
+                                for (var read = residue.Length; read < 13;)
+                                {
+                                    read += sp.Read(buffer, read, 13 - read);
+                                }
                             }
                             else
                             {
@@ -207,7 +217,10 @@ namespace BX171
                                     if (test == 0x7c)
                                     {
                                         buffer[0] = 0x7c;
-                                        sp.Read(buffer, 1, 12);
+                                        for (var read = 1; read < 13;)
+                                        {
+                                            read += sp.Read(buffer, read, 13 - read);
+                                        }
                                        break;
                                     }
                                 }
@@ -250,7 +263,16 @@ namespace BX171
                         }
                     }
                 }
-            });
+            }).Unwrap();
+            try
+            {
+                await upload;
+            }
+            catch (Exception ex)
+            {
+                HideProcess();
+                await _dialogCoordinator.ShowMessageAsync(this, "Подключение разорвано!", $"{ex.Message}\r\nЗагружено записей: {TestDatas.Count}");
+            }
 
             IsUploading = false;
             OnPropertyChanged(nameof(IsUploading));
