@@ -167,19 +167,19 @@ namespace BX171
                     Thread.Sleep(1000);
                     sp.Write(new byte[] { 0xE2, 0xE3 }, 0, 2);
                     var errorNum = 0;
-                    var ccc = 0;
+                    var resendNum = 0;
                     byte[] residue = new byte[0];
                     while (true)
                     {
                         try
                         {
-                            byte[] buffer = new byte[13];
+                            byte[] buffer = new byte[MessageLength];
                             if (residue.Length != 0)
                             {
-                                residue.ToArray().CopyTo(buffer,0);
-                                for (var read = residue.Length; read < 13;)
+                                residue.CopyTo(buffer,0);
+                                for (var read = residue.Length; read < MessageLength;)
                                 {
-                                    read += sp.Read(buffer, read, 13 - read);
+                                    read += sp.Read(buffer, read, MessageLength - read);
                                 }
                             }
                             else
@@ -195,10 +195,10 @@ namespace BX171
                                         OnPropertyChanged(nameof(IsUploading));
                                         return;
                                     }
-                                    var test = (byte)sp.ReadByte();
-                                    if (test == 0xE5)
+                                    var received = (byte)sp.ReadByte();
+                                    if (received == 0xE5)
                                     {
-                                        if (ccc++ >= 10)
+                                        if (resendNum++ >= 10)
                                         {
                                             HideProcess();
                                             await _dialogCoordinator.ShowMessageAsync(this, "Подключение разорвано!",
@@ -214,12 +214,12 @@ namespace BX171
                                     {
                                         Thread.Sleep(100);
                                     }
-                                    if (test == 0x7c)
+                                    if (received == 0x7c)
                                     {
                                         buffer[0] = 0x7c;
-                                        for (var read = 1; read < 13;)
+                                        for (var read = 1; read < MessageLength;)
                                         {
-                                            read += sp.Read(buffer, read, 13 - read);
+                                            read += sp.Read(buffer, read, MessageLength - read);
                                         }
                                        break;
                                     }
@@ -245,7 +245,7 @@ namespace BX171
                             }
                             errorNum++;
                         }
-                        catch (TimeoutException ex)
+                        catch (TimeoutException)
                         {
                             ShowProcess("аномалия соединений", $"время перепробования.{errorNum + 1}");
                             sp.Write(new byte[] { 0xE2, 0xE3 }, 0, 2);
@@ -347,7 +347,7 @@ namespace BX171
                             port = SelectedComport;
                             break;
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
 
                         }
@@ -355,7 +355,7 @@ namespace BX171
                         if (tryCount++ >= 3) break;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
                 }
@@ -386,7 +386,7 @@ namespace BX171
                     sp.Write(new byte[] { 0x70 }, 0, 1);
                     Thread.Sleep(1000);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
                 }
