@@ -8,9 +8,8 @@ namespace BX171
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is DeviceState)
+            if (value is DeviceState deviceState)
             {
-                DeviceState deviceState = (DeviceState) value;
                 switch (deviceState)
                 {
                     case DeviceState.无警报:

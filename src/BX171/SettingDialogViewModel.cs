@@ -93,7 +93,7 @@ namespace BX171
         }
 
         public bool CanSetting => !SelectedComPort.IsNullOrWhiteSpace() &&
-                                  int.TryParse(CaptureFreqency, out var f);
+                                  int.TryParse(CaptureFreqency, out _);
 
         public List<string> AvliableComPorts { get; set; } = new List<string>();
 

@@ -25,7 +25,7 @@ namespace BX171
                         DateTime dateTime = new DateTime(year,month,day,hour, min, sec);
                         var deviceState = (DeviceState) reader.ReadByte();
                         float desity = BitConverter.ToUInt16(
-                            BitConverter.GetBytes(UInt16.Parse(reader.ReadUInt16().ToString()))
+                            BitConverter.GetBytes(reader.ReadUInt16())
                                 .Reverse()
                                 .ToArray(), 0) / 10f;
 
@@ -49,7 +49,7 @@ namespace BX171
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }
